@@ -1,4 +1,3 @@
-using Dicomizer;
 using System;
 
 namespace USRegions
