@@ -75,7 +75,7 @@ namespace Tests
             // 2D in mm from the region's corner (10, 20) with deltas of 0.01 and 0.02 cm.
             AssertPoint(10, 10, list[0].CalculateCalibratedPoint(110, 70));
             // Doppler in ms and m/s from the reference pixel (50, 100) of the region at (0, 450).
-            AssertPoint(60, 0.1, list[1].CalculateCalibratedPoint(20, 530));
+            AssertPoint(60, 0.1, list[1].CalculateCalibratedPoint(80, 570));
             AssertPoint(0, 0, list[1].CalculateCalibratedPoint(50, 550));
             // M-mode in the row's own units (s and cm) from the region's corner (420, 20).
             AssertPoint(0.5, 2.5, list[2].CalculateCalibratedPoint(520, 70));
@@ -108,7 +108,7 @@ namespace Tests
         {
             // 2D scales cm only, Doppler seconds and cm/s only.
             AssertPoint(4, 2, USRegionFactory.CreateUSRegion(AddRow(RegionSpatialFormatEnum.TwoD, PhysicalUnitDirections.seconds)).CalculateCalibratedPoint(8, 8));
-            AssertPoint(-4, -2, USRegionFactory.CreateUSRegion(AddRow(RegionSpatialFormatEnum.Spectral, PhysicalUnitDirections.cm)).CalculateCalibratedPoint(8, 8));
+            AssertPoint(4, 2, USRegionFactory.CreateUSRegion(AddRow(RegionSpatialFormatEnum.Spectral, PhysicalUnitDirections.cm)).CalculateCalibratedPoint(8, 8));
         }
     }
 }

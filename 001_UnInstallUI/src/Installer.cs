@@ -33,14 +33,16 @@ namespace UnInstallUI
 					
 				String uninstallPath = Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), "MODALIZERPLUS"), "MODALIZERPLUS.exe");
 
-				System.Diagnostics.Process uninstall = new System.Diagnostics.Process();
-				uninstall.StartInfo = new System.Diagnostics.ProcessStartInfo(uninstallPath, "-u");
-				uninstall.Start();
-				// Waiting is required before reading ExitCode, which throws while the process is
-				// still running.
-				uninstall.WaitForExit();
+				using (System.Diagnostics.Process uninstall = new System.Diagnostics.Process())
+				{
+					uninstall.StartInfo = new System.Diagnostics.ProcessStartInfo(uninstallPath, "-u");
+					uninstall.Start();
+					// Waiting is required before reading ExitCode, which throws while the process is
+					// still running.
+					uninstall.WaitForExit();
 
-				ModalizerExitCode = uninstall.ExitCode;
+					ModalizerExitCode = uninstall.ExitCode;
+				}
 	
 			}// end try
 			catch( Exception ex)

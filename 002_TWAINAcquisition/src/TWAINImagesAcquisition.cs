@@ -223,6 +223,8 @@ namespace TWAINAcquisition
             {
                 //don't take any actions if exception is thrown
             }
+            if (OnAcquisitionProcessEndHandler != null)
+                OnAcquisitionProcessEndHandler();
         }
 
         public void AcquireFile()

@@ -186,11 +186,11 @@ namespace USRegions
                 double _X = X - RegionLocation.X;
                 double _Y = Y - RegionLocation.Y;
 
-                // The subtraction runs reference minus offset, which flips both axes. With a
-                // reference X of 50 and a region-relative X of 80, _X becomes -30, so points right
-                // of the reference come out negative.
-                _X = ReferencePixel.X - _X;
-                _Y = ReferencePixel.Y - _Y;
+                // The offset is taken from the reference pixel. With a reference X of 50 and a
+                // region-relative X of 80, _X becomes 30, so points right of the reference come
+                // out positive.
+                _X = _X - ReferencePixel.X;
+                _Y = _Y - ReferencePixel.Y;
 
                 float deltaY = 1.0f;
                 if(PhysicalUnitsDirectionY == PhysicalUnitDirections.cm_sec)

@@ -80,6 +80,9 @@ namespace USRegions
 			rzdcxLib.DCXOBJ icp = null;
 			while (!dyReg.AtEnd())
 			{
+				// The previous item object is released before the next one takes its place.
+				if (icp != null)
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(icp);
 				icp = dyReg.Get();
 				// The row is added only after all of its elements are read, so the table never
 				// holds a half-filled region; if the element iterator is null the row is never
@@ -221,8 +224,7 @@ namespace USRegions
 				}
 				dyReg.Next();
 			}
-			// Only the last item object is released here; earlier items are replaced on each pass
-			// without being released.
+			// The last item object is released here.
 			if (icp != null)
 				System.Runtime.InteropServices.Marshal.ReleaseComObject(icp);
 			System.Runtime.InteropServices.Marshal.ReleaseComObject(dyReg);
