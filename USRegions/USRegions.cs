@@ -40,15 +40,15 @@ namespace USRegions
 		public void ReadRegionsToTable(DataTable tbl, dynamic input, int FileID)
 		{
 			rzdcxLib.DCXOBJ dcx = input as rzdcxLib.DCXOBJ;
-			var itMec = dcx.iterator();
+			var itDcx = dcx.iterator();
 			rzdcxLib.DCXELM el = null;
-			while (!itMec.AtEnd())
+			while (!itDcx.AtEnd())
 			{
 				// An element that fails to read or load is swallowed so the remaining elements are
 				// still scanned; Next must stay outside the try or a failure would loop forever.
 				try
 				{
-					el = itMec.Get();
+					el = itDcx.Get();
 					// Only the sequence at this tag is read; every other top-level element is
 					// skipped.
 					if (el.Tag == 0x186011)
@@ -59,10 +59,10 @@ namespace USRegions
 				catch (Exception)
 				{
 				}
-				itMec.Next();
+				itDcx.Next();
 			}
-			if (itMec != null)
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(itMec);
+			if (itDcx != null)
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(itDcx);
 		}
 
 
@@ -70,20 +70,20 @@ namespace USRegions
 		private void LoadFromRegionIterator(rzdcxLib.DCXELM elReg, DataTable tblRegions, int FileID)
 		{
 			//check that the element has a value that looks like a sequence
-			rzdcxLib.DCXOBJIterator dyReg = (elReg.Value as rzdcxLib.DCXOBJIterator);
+			rzdcxLib.DCXOBJIterator itRegions = (elReg.Value as rzdcxLib.DCXOBJIterator);
 			// A value that is not an object iterator means the element holds no region items, so
 			// nothing is added.
-			if (dyReg == null)
+			if (itRegions == null)
 				return;
 
 			//get each Region
-			rzdcxLib.DCXOBJ icp = null;
-			while (!dyReg.AtEnd())
+			rzdcxLib.DCXOBJ regionItem = null;
+			while (!itRegions.AtEnd())
 			{
 				// The previous item object is released before the next one takes its place.
-				if (icp != null)
-					System.Runtime.InteropServices.Marshal.ReleaseComObject(icp);
-				icp = dyReg.Get();
+				if (regionItem != null)
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(regionItem);
+				regionItem = itRegions.Get();
 				// The row is added only after all of its elements are read, so the table never
 				// holds a half-filled region; if the element iterator is null the row is never
 				// added.
@@ -93,7 +93,7 @@ namespace USRegions
 				// if no element converts.
 				rw["FileID"] = FileID;
 				rzdcxLib.DCXELMIterator itEl;
-				itEl = icp.iterator();
+				itEl = regionItem.iterator();
 				rzdcxLib.DCXELM el = null;
 				if (itEl != null)
 				{
@@ -222,12 +222,12 @@ namespace USRegions
 					System.Runtime.InteropServices.Marshal.ReleaseComObject(itEl);
 					tblRegions.Rows.Add(rw);
 				}
-				dyReg.Next();
+				itRegions.Next();
 			}
 			// The last item object is released here.
-			if (icp != null)
-				System.Runtime.InteropServices.Marshal.ReleaseComObject(icp);
-			System.Runtime.InteropServices.Marshal.ReleaseComObject(dyReg);
+			if (regionItem != null)
+				System.Runtime.InteropServices.Marshal.ReleaseComObject(regionItem);
+			System.Runtime.InteropServices.Marshal.ReleaseComObject(itRegions);
 		}
 
 
